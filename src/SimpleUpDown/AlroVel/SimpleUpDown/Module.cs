@@ -140,20 +140,16 @@ internal class Module1
     [STAThread]
     internal static int Main(string[] args)
     {
-        int num = 0;
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
         Form form = new SimpleUpDown.Form1();
-        Form mainForm = form;
-        Application.Run(mainForm);
-        num = 0;
-        return num;
+        Application.Run(form);
+        return 0;
     }
 
     internal static double Square(double x)
     {
-        double num = x * x;
-        return num;
+        return x * x;
     }
 
     internal unsafe static double NextUniform(MyLib.WHrn* generator)
@@ -172,8 +168,7 @@ internal class Module1
             *value = *value - Math.Truncate(*value);
         }
         while (*value <= 0.0);
-        double result = *value;
-        return result;
+        return *value;
     }
 
     internal unsafe static double NextStandardNormal(MyLib.NormalRN* generator)
@@ -193,9 +188,7 @@ internal class Module1
 
     internal unsafe static double NextNormal(MyLib.NormalRN* generator, double m, double s)
     {
-        double num = s * NextStandardNormal(generator) + m;
-        double result = num;
-        return result;
+        return s * NextStandardNormal(generator) + m;
     }
 
     internal unsafe static void NextNormalPair(MyLib.NormalRN* generator, double* n1, double* n2)

@@ -83,7 +83,7 @@ internal class Module1
 
         int startStep = *step;
         double startComparison = *comparison;
-        Debug.WriteLine(string.Concat(string.Concat("At the start, cmp_st = " + startComparison.ToString(), "  with step = "), startStep.ToString()));
+        Debug.WriteLine("At the start, cmp_st = " + startComparison + "  with step = " + startStep);
 
         if (*direction == 0)
         {

@@ -41,7 +41,7 @@ internal class Module1
 
     [DllImport("MSVCR90.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "??2@YAPAXI@Z", SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    public unsafe static extern void* @new(uint p0);
+    public unsafe static extern void* @new(uint size);
 
     internal unsafe static cmmn.UpDown* InitUpDown(cmmn.UpDown* upDown)
     {

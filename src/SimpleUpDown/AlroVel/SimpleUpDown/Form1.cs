@@ -35,15 +35,15 @@ namespace SimpleUpDown
                 {
                     ((int*)((byte*)generator + 8))[seed] = (Environment.TickCount & int.MaxValue) / (seed + 1) % 30000 + 1;
                 }
-                valueBuffer = (int*)@new((uint)(trialLimit * sizeof(int)));
+                staircaseOrder = (int*)@new((uint)(trialLimit * sizeof(int)));
                 for (int trial = 0; trial < trialLimit; trial++)
                 {
                     int other = (int)(NextUniform(generator) * (trial + 1));
-                    valueBuffer[trial] = valueBuffer[other];
-                    valueBuffer[other] = trial % staircaseCount;
+                    staircaseOrder[trial] = staircaseOrder[other];
+                    staircaseOrder[other] = trial % staircaseCount;
                 }
             }
-            firstCounter = 0;
+            currentTrial = 0;
             ShowTrial();
         }
 
@@ -54,15 +54,15 @@ namespace SimpleUpDown
 
         private void ShowTrial()
         {
-            byte* fields = Staircase(valueBuffer[firstCounter]);
+            byte* fields = Staircase(staircaseOrder[currentTrial]);
             standardBar.Width = (int)*(double*)(fields + 24);
             comparisonBar.Width = (int)*(double*)(fields + 32);
-            trialLabel.Text = "Trial " + (firstCounter + 1) + " of " + trialLimit;
+            trialLabel.Text = "Trial " + (currentTrial + 1) + " of " + trialLimit;
         }
 
         private void Answer(cmmn.ResType response)
         {
-            byte* fields = Staircase(valueBuffer[firstCounter]);
+            byte* fields = Staircase(staircaseOrder[currentTrial]);
             int recorded = *(int*)(fields + 8);
             *(int*)(fields + 4) = (int)response;
             ((cmmn.ResType*)*(int*)(fields + 12))[recorded] = response;
@@ -70,7 +70,7 @@ namespace SimpleUpDown
             *(int*)(fields + 8) = recorded + 1;
             Prepare((cmmn.UpDown*)fields);
 
-            if (++firstCounter < trialLimit)
+            if (++currentTrial < trialLimit)
             {
                 ShowTrial();
                 return;

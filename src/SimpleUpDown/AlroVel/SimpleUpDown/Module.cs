@@ -15,9 +15,9 @@ internal class Module1
 
     internal unsafe static cmmn.UpDown* firstStaircase;
 
-    internal static int firstCounter;
+    internal static int currentTrial;
 
-    internal unsafe static int* valueBuffer;
+    internal unsafe static int* staircaseOrder;
 
     internal static int secondCounter;
 
